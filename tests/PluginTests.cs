@@ -1,5 +1,4 @@
 using System.IO;
-using UndoEverywhere;
 using UnityEngine;
 using Xunit;
 
