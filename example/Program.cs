@@ -7,6 +7,7 @@ using UnityEngine;
 
 string saveFolder = Directory.CreateTempSubdirectory("UndoEverywhere-").FullName;
 string savePath = Path.Combine(saveFolder, "run.save");
+string checkpointPath = savePath + ".stagestart";
 AllGameManagers managers = new AllGameManagers(savePath);
 LocalizationExtensions.Terms["PauseDialog/RestartBattle"] = "Restart Battle";
 LocalizationExtensions.Terms["PauseDialog/ConfirmRestartBattle"] = "Restart the current battle?";
@@ -18,7 +19,7 @@ new GameObject("UndoEverywhere").AddComponent<Plugin>().Awake();
 
 managers.GetGameStateManager().StartGame(RunType.Custom, "SHARE-1", () => Console.WriteLine("Run started"));
 new MapScreen().HandleCurrentGameSequence();
-Console.WriteLine($"Map: checkpoint file exists: {File.Exists(savePath + ".stagestart")}");
+Console.WriteLine($"Map: checkpoint file exists: {File.Exists(checkpointPath)}");
 
 saveManager.SetGameSequence(SaveData.GameSequence.COMBAT);
 saveManager.SetGameSequence(SaveData.GameSequence.BATTLE_OVER);
@@ -47,6 +48,6 @@ while (!screenManager.GetScreenActive(ScreenName.Map) && frames < 100);
 Console.WriteLine($"Confirmed; run back after {frames} frames: {saveManager.GetRunType()} {saveManager.GetShareCode()}, distance {saveManager.GetCurrentDistance()}, gold {saveManager.GetGold()}");
 
 managers.GetGameStateManager().EndGame(GameStateManager.EndGameReason.Defeat);
-Console.WriteLine($"Run ended: checkpoint file exists: {File.Exists(savePath + ".stagestart")}");
+Console.WriteLine($"Run ended: checkpoint file exists: {File.Exists(checkpointPath)}");
 pauseDialog.RefreshRestartBattleButton();
 Console.WriteLine($"Pause dialog: restart button shown: {pauseDialog.RestartButtonShown}, label '{pauseDialog.RestartButtonLabel}'");
